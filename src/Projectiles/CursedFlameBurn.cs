@@ -99,9 +99,10 @@ namespace TerrariaCards.Projectiles
 
             tickTimer -= deltaTime;
 
-            // Checking remaining time means no tick lands after expiry.
+            // Checking the time left at the start of this frame lets the tick due at expiry land,
+            // 12 in all, while none lands after it.
             if (tickTimer <= 0f &&
-                remainingTime > 0f)
+                remainingTime + deltaTime > 0f)
             {
                 // Adding the interval rather than resetting keeps tick spacing steady despite
                 // frame jitter.
