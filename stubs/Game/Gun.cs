@@ -78,8 +78,7 @@ public class ObjectsToSpawn
 
 public enum HasToReturn
 {
-    canContinue,
-    hasToReturn
+    canContinue
 }
 
 public class HitInfo

@@ -11,8 +11,7 @@ namespace Photon.Pun
 {
     public enum RpcTarget
     {
-        All,
-        Others
+        All
     }
 
     /// <summary>One event as RaiseEvent sent it.</summary>

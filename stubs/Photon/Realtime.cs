@@ -5,9 +5,7 @@ namespace Photon.Realtime
 
     public enum ReceiverGroup
     {
-        Others,
-        All,
-        MasterClient
+        Others
     }
 
     public class RaiseEventOptions

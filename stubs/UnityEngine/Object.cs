@@ -106,10 +106,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -124,8 +120,6 @@ namespace UnityEngine
                     AddComponent(type);
             }
         }
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => active;
 
@@ -193,7 +187,7 @@ namespace UnityEngine
             for (Transform current = transform; current != null; current = current.parent)
             {
                 T found = current.gameObject.GetComponent<T>();
-                if (found != null && !(found is Object obj && obj == null))
+                if (found != null)
                     return found;
             }
             return default(T);

@@ -2,9 +2,9 @@
 // data and Play/Stop keep the play state; no particles are simulated or drawn.
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear }
 
-    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemSimulationSpace { World }
 
     public enum ParticleSystemShapeType { Box }
 

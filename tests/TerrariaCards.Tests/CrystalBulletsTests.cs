@@ -70,7 +70,7 @@ namespace TerrariaCards.Tests
         [Fact]
         public void PickingAHitCardTwiceAttachesItsTemplateOnce()
         {
-            foreach (string title in new[] { "Crystal Bullets", "Cursed Bullets", "Cursed Bullets", "Chlorophyte Bullets", "Chlorophyte Bullets" })
+            foreach (string title in new[] { "Crystal Bullets", "Crystal Bullets", "Cursed Bullets", "Cursed Bullets", "Chlorophyte Bullets", "Chlorophyte Bullets" })
                 Host.Pick(owner, title);
 
             ObjectsToSpawn[] spawns = Host.GunOf(owner).objectsToSpawn;
