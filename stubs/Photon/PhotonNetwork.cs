@@ -22,8 +22,6 @@ namespace Photon.Pun
         public ReceiverGroup Receivers;
         public bool Reliable;
         public int Sender;
-
-        public EventData ToEventData() => new EventData { Code = Code, CustomData = Content, Sender = Sender };
     }
 
     public static class PhotonNetwork

@@ -161,9 +161,7 @@ namespace UnityEngine
             components.Add(component);
             if (component is ParticleSystem && GetComponent<ParticleSystemRenderer>() == null)
                 AddComponent(typeof(ParticleSystemRenderer));
-            component.SendMessageByName("Awake");
-            if (component is Behaviour behaviour && behaviour.enabled && activeInHierarchy)
-                behaviour.SendMessageByName("OnEnable");
+            component.Wake();
             return component;
         }
 
@@ -230,26 +228,18 @@ namespace UnityEngine
             List<Component> added = new List<Component>();
             foreach (Component original in source.components)
             {
-                if (original is Transform || original.destroyed)
+                if (original is Transform)
                     continue;
-                Component component = copy.GetComponent(original.GetType());
-                if (component == null || component.GetType() != original.GetType())
-                {
-                    component = (Component)Activator.CreateInstance(original.GetType());
-                    component.Attach(copy);
-                    copy.components.Add(component);
-                }
+                Component component = (Component)Activator.CreateInstance(original.GetType());
+                component.Attach(copy);
+                copy.components.Add(component);
                 CopyFields(original, component);
                 added.Add(component);
             }
             foreach (Transform child in source.transform.children.ToArray())
                 CopyOf(child.gameObject, copy.transform);
             foreach (Component component in added)
-            {
-                component.SendMessageByName("Awake");
-                if (component is Behaviour behaviour && behaviour.enabled && copy.activeInHierarchy)
-                    behaviour.SendMessageByName("OnEnable");
-            }
+                component.Wake();
             return copy;
         }
 
@@ -316,6 +306,14 @@ namespace UnityEngine
             MethodInfo method = EngineLoop.FindMessage(GetType(), message);
             if (method != null)
                 method.Invoke(this, null);
+        }
+
+        /// <summary>Awake, then OnEnable when the behaviour is enabled on an active object, as on being added.</summary>
+        internal void Wake()
+        {
+            SendMessageByName("Awake");
+            if (this is Behaviour behaviour && behaviour.enabled && gameObject.activeInHierarchy)
+                SendMessageByName("OnEnable");
         }
 
         internal void RunStartOnce()
