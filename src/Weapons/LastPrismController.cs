@@ -201,20 +201,19 @@ namespace TerrariaCards.Weapons
             {
                 damageTimer -= damageIntervalSeconds;
                 DetectLaserTargets();
+                // slowTimer and knockbackTimer are reset only after a damage tick has read them.
+                // DetectLaserTargets checks "timer >= interval" to decide whether this tick applies
+                // slow or knockback, so resetting them on a frame without a tick would lose them.
+                if (slowTimer >= SlowInterval)
+                    slowTimer = 0f;
+                if (knockbackTimer >= KnockbackInterval)
+                    knockbackTimer = 0f;
                 ticksProcessed++;
             }
 
             // Any backlog beyond four intervals is dropped. Without this cap, time left over after
             // a capped frame would keep building and fire extra ticks on every later frame.
             damageTimer = Mathf.Min(damageTimer, damageIntervalSeconds * 4f);
-
-            // slowTimer and knockbackTimer are reset only after the damage ticks have read them.
-            // DetectLaserTargets checks "timer >= interval" to decide whether this frame applies
-            // slow or knockback, so resetting them first would mean those effects never fire.
-            if (slowTimer >= SlowInterval)
-                slowTimer = 0f;
-            if (knockbackTimer >= KnockbackInterval)
-                knockbackTimer = 0f;
         }
 
         /// <summary>
@@ -629,6 +628,9 @@ namespace TerrariaCards.Weapons
             {
                 chargeSurgeTimer = ChargeSurgeDuration;
                 chargeFlashTimer = ChargeFlashDuration;
+
+                if (surgeAudio != null && surgeClip != null)
+                    surgeAudio.Play();
 
                 if (shatterAudio != null && shatterClip != null)
                 {

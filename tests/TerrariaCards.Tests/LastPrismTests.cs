@@ -55,6 +55,9 @@ namespace TerrariaCards.Tests
         private bool BeamsShown() =>
             owner.GetComponentsInChildren<LineRenderer>(true).Any(line => line.enabled && line.gameObject.name.StartsWith("Last Prism Beam"));
 
+        private AudioSource Source(string clipName) =>
+            owner.GetComponentsInChildren<AudioSource>().Single(source => source.clip != null && source.clip.name.EndsWith(clipName));
+
         [Fact]
         public void HeldFireChargesABeamThatHurtsTheEnemyEachTick()
         {
@@ -67,6 +70,8 @@ namespace TerrariaCards.Tests
                 float before = enemy.data.health;
                 EngineLoop.RunFrame(Host.Frame);
                 charge = Mathf.Min(charge + Host.Frame, 3f);
+                // The surge sounds once the charge is full, and not before.
+                Assert.Equal(charge / 3f >= 0.999f, Source("LastPrism_PowerfulSurge").isPlaying);
                 float lost = before - enemy.data.health;
                 if (lost <= 0f)
                     continue;
@@ -80,8 +85,7 @@ namespace TerrariaCards.Tests
             Assert.Equal(2.5f, lastFactor, 3);
             // attackSpeed 0.24 gives a tick every 0.08 s.
             Assert.InRange(ticks, 49, 50);
-            AudioSource ambience = owner.GetComponentsInChildren<AudioSource>().Single(source => source.clip != null && source.clip.name.EndsWith("LastPrism_Ambience"));
-            Assert.True(ambience.isPlaying);
+            Assert.True(Source("LastPrism_Ambience").isPlaying);
         }
 
         [Fact]
@@ -132,7 +136,7 @@ namespace TerrariaCards.Tests
         [Fact]
         public void KnockbackAndSlowFollowTheGun()
         {
-            // One tick a 0.1 s frame.
+            // A tick every 0.1 s.
             gun.attackSpeed = 0.3f;
             input.shootIsPressed = true;
             TicksWhileFiring(1f, 0.1f);
@@ -151,6 +155,13 @@ namespace TerrariaCards.Tests
             TicksWhileFiring(1f, 0.1f);
             Assert.Equal(10, enemy.GetComponent<CharacterStatModifiers>().slows.Count);
             Assert.All(enemy.GetComponent<CharacterStatModifiers>().slows, slow => Assert.Equal(0.3f, slow));
+
+            // Frames shorter than a tick still apply both, on the ticks that fall due.
+            enemy.GetComponent<HealthHandler>().forces.Clear();
+            enemy.GetComponent<CharacterStatModifiers>().slows.Clear();
+            TicksWhileFiring(1f, 0.01f);
+            Assert.Equal(4, enemy.GetComponent<HealthHandler>().forces.Count);
+            Assert.Equal(5, enemy.GetComponent<CharacterStatModifiers>().slows.Count);
         }
 
         [Fact]
