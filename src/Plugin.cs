@@ -43,9 +43,10 @@ namespace TerrariaCards
             Logger.LogInfo("Crystal Bullets registered!");
             CustomCard.BuildCard<CursedBullets>();
             Logger.LogInfo("Cursed Bullets registered!");
-            // These two registrations log nothing.
             CustomCard.BuildCard<ChlorophyteBullets>();
+            Logger.LogInfo("Chlorophyte Bullets registered!");
             CustomCard.BuildCard<DaedalusStormbow>();
+            Logger.LogInfo("Daedalus Stormbow registered!");
         }
     }
 }
