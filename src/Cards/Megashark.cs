@@ -29,16 +29,18 @@ namespace TerrariaCards.Cards
             {
 				// Multiplicative: 10 rounds become 50, shown as +400%, and two copies give 25x.
 				gunAmmo.maxAmmo *= 5;
-                // One marker per ammo object, however many copies are held.
-                if (gunAmmo.GetComponent<MegasharkAmmoMarker>() == null)
+                // One marker per ammo object, counting the copies held.
+                var marker = gunAmmo.GetComponent<MegasharkAmmoMarker>();
+                if (marker == null)
                 {
-                    gunAmmo.gameObject.AddComponent<MegasharkAmmoMarker>();
+                    marker = gunAmmo.gameObject.AddComponent<MegasharkAmmoMarker>();
                 }
+                marker.copies++;
             }
         }
 
         /// <summary>
-        /// Only the marker is removed; the ammo multiplier and stat changes stay.
+        /// Only the marker is removed, once no copy is held; the ammo multiplier and stat changes stay.
         /// </summary>
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
@@ -47,7 +49,7 @@ namespace TerrariaCards.Cards
                 // Destroy takes effect at the end of the frame, so the marker may still be found
                 // until then.
                 var marker = gunAmmo.GetComponent<MegasharkAmmoMarker>();
-                if (marker != null)
+                if (marker != null && --marker.copies <= 0)
                 {
                     UnityEngine.Object.Destroy(marker);
                 }

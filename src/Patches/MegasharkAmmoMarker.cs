@@ -3,9 +3,10 @@ using UnityEngine;
 namespace TerrariaCards.Patches
 {
     /// <summary>
-    /// Empty component that marks a gun's ammo object as boosted by Megashark.
+    /// Component that marks a gun's ammo object as boosted by Megashark, counting the copies held.
     /// </summary>
     public class MegasharkAmmoMarker : MonoBehaviour
     {
+        public int copies;
     }
 }

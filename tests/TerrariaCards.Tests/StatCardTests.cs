@@ -58,6 +58,11 @@ namespace TerrariaCards.Tests
             Assert.Equal(250, ammo.maxAmmo);
             Assert.Single(ammo.GetComponentsInChildren<MegasharkAmmoMarker>());
 
+            // The marker stays while a copy is still held.
+            Host.Card("Megashark").GetComponent<ApplyCardStats>().Unpick(player);
+            Host.Run(Host.Frame);
+            Assert.NotNull(ammo.GetComponent<MegasharkAmmoMarker>());
+
             Host.Card("Megashark").GetComponent<ApplyCardStats>().Unpick(player);
             Assert.NotNull(ammo.GetComponent<MegasharkAmmoMarker>());
             Host.Run(Host.Frame);
