@@ -121,6 +121,12 @@ namespace TerrariaCards.Weapons
             if (networkWasFiring)
                 BroadcastPrismState(false);
 
+            // Update no longer runs, so the beam, its glows and its sounds are stopped here rather
+            // than left frozen. Update draws them again once enabled and firing.
+            HideBeams();
+            if (ambienceAudio != null)
+                ambienceAudio.Pause();
+
             PhotonNetwork.RemoveCallbackTarget(this);
         }
         private void Update()
