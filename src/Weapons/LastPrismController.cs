@@ -74,6 +74,7 @@ namespace TerrariaCards.Weapons
         private readonly float[] prismParticleSpeeds = new float[PrismParticleCount];
         private float prismParticleTime;
         private Material beamMaterial;
+        private Material coreBeamMaterial;
         private SpriteRenderer chargeFlash;
         private Transform chargeFlashTransform;
         private SpriteRenderer shockwaveRing;
@@ -389,8 +390,10 @@ namespace TerrariaCards.Weapons
             coreBeam.sortingLayerID = beams[2].sortingLayerID;
             coreBeam.material = beamMaterial;
             // The core's material getter hands back its own instance, so the renderQueue change
-            // does not reach the shared material used by the six coloured beams.
-            coreBeam.material.renderQueue = 3100;
+            // does not reach the shared material used by the six coloured beams. The instance is
+            // kept so OnDestroy can free it.
+            coreBeamMaterial = coreBeam.material;
+            coreBeamMaterial.renderQueue = 3100;
             coreBeam.useWorldSpace = true;
             coreBeam.positionCount = 2;
             coreBeam.startColor = Color.white;
@@ -1902,12 +1905,13 @@ namespace TerrariaCards.Weapons
         }
     
         /// <summary>
-        /// These textures, sprites, clips and the material were created in code. They are not part
+        /// These textures, sprites, clips and materials were created in code. They are not part
         /// of any child object, so they must be destroyed by hand to be freed.
         /// </summary>
         private void OnDestroy()
         {
             if (beamMaterial != null) Destroy(beamMaterial);
+            if (coreBeamMaterial != null) Destroy(coreBeamMaterial);
             if (prismSound != null) Destroy(prismSound);
             if (muzzleGlowSprite != null) Destroy(muzzleGlowSprite);
             if (muzzleGlowTexture != null) Destroy(muzzleGlowTexture);
