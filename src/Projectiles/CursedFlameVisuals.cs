@@ -102,6 +102,8 @@ namespace TerrariaCards.Projectiles
             velocity.space = ParticleSystemSimulationSpace.World;
             velocity.x = new ParticleSystem.MinMaxCurve(-1.5f, 1.5f);
             velocity.y = new ParticleSystem.MinMaxCurve(2.5f, 3.5f);
+            // All three axes must share the two-constant mode, or the module is not applied.
+            velocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
             var colorOverLifetime = fireParticles.colorOverLifetime;
             colorOverLifetime.enabled = true;

@@ -96,6 +96,7 @@ namespace UnityEngine
             public ParticleSystemSimulationSpace space;
             public MinMaxCurve x;
             public MinMaxCurve y;
+            public MinMaxCurve z;
         }
 
         public class ColorOverLifetimeModule
