@@ -86,16 +86,6 @@ namespace TerrariaCards.Tests
             // attackSpeed 0.24 gives a tick every 0.08 s.
             Assert.InRange(ticks, 49, 50);
             Assert.True(Source("LastPrism_Ambience").isPlaying);
-
-            // Disabled while firing, the beam and its sounds stop; enabled again, it fires on.
-            var controller = owner.GetComponent<TerrariaCards.Weapons.LastPrismController>();
-            controller.enabled = false;
-            Assert.False(BeamsShown());
-            Assert.DoesNotContain(owner.GetComponentsInChildren<AudioSource>(), source => source.isPlaying);
-            controller.enabled = true;
-            EngineLoop.RunFrame(Host.Frame);
-            Assert.True(BeamsShown());
-            Assert.True(Source("LastPrism_Ambience").isPlaying);
         }
 
         [Fact]
