@@ -172,9 +172,6 @@ namespace TerrariaCards.Projectiles
             // Speed is kept as it was; only direction changes.
             movement.velocity =
                 newDirection.normalized * speed;
-
-            movement.velocity =
-                newDirection.normalized * speed;
         }
 
         /// <summary>
