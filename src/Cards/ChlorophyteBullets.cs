@@ -83,9 +83,8 @@ namespace TerrariaCards.Cards
                     return null;
                 }
 
-                // This buffer is replaced by the MemoryStream copy below, which reads the whole
-                // stream whatever its length.
-                byte[] imageData = new byte[stream.Length];
+                // The whole stream is copied, so no length-based buffer is needed.
+                byte[] imageData;
                 using (MemoryStream ms = new MemoryStream())
                 {
                     stream.CopyTo(ms);
