@@ -186,9 +186,9 @@ namespace TerrariaCards.Projectiles
         private static void ApplyArrowPlacement(GameObject bullet, MoveTransform movement, int projectileId, Vector3 targetPoint)
         {
             int hash = unchecked(projectileId * -1640531535 + 1013904223);
-            float horizontalUnit = (float)((uint)hash % 10000u) / 9999f;
+            float horizontalUnit = ((uint)hash % 10000u) / 9999f;
             float horizontalOffset = Mathf.Lerp(-HorizontalSpread, HorizontalSpread, horizontalUnit);
-            float verticalUnit = (float)((uint)(hash * 1664525 + 1013904223) % 10000u) / 9999f;
+            float verticalUnit = ((uint)(hash * 1664525 + 1013904223) % 10000u) / 9999f;
             float heightOffset = SpawnHeight + verticalUnit * SpawnHeightVariation;
 
             Vector3 spawn = targetPoint + new Vector3(horizontalOffset, heightOffset, 0f);
@@ -219,7 +219,7 @@ namespace TerrariaCards.Projectiles
 
         private static void StartStaggeredLaunch(GameObject bullet, MoveTransform movement, int projectileId)
         {
-            float delay = (int)((uint)projectileId % 3u) * ArrowStaggerSeconds;
+            float delay = ((uint)projectileId % 3u) * ArrowStaggerSeconds;
             if (delay <= 0f)
             {
                 return;
