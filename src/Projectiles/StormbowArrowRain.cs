@@ -312,28 +312,28 @@ namespace TerrariaCards.Projectiles
         private void PruneOldEntries()
         {
             float now = Time.realtimeSinceStartup;
-            List<int> oldTargets = new List<int>();
+            List<int> staleKeys = new List<int>();
             foreach (KeyValuePair<int, TargetMessage> pair in pendingTargets)
             {
                 if (now - pair.Value.receivedAt > PendingLifetime)
                 {
-                    oldTargets.Add(pair.Key);
+                    staleKeys.Add(pair.Key);
                 }
             }
-            foreach (int key in oldTargets)
+            foreach (int key in staleKeys)
             {
                 pendingTargets.Remove(key);
             }
 
-            oldTargets.Clear();
+            staleKeys.Clear();
             foreach (KeyValuePair<int, WaitingArrow> pair in waitingProjectiles)
             {
                 if (pair.Value == null || pair.Value.bullet == null)
                 {
-                    oldTargets.Add(pair.Key);
+                    staleKeys.Add(pair.Key);
                 }
             }
-            foreach (int key in oldTargets)
+            foreach (int key in staleKeys)
             {
                 waitingProjectiles.Remove(key);
             }
