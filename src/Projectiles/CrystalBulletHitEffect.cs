@@ -151,7 +151,7 @@ namespace TerrariaCards.Projectiles
 
         private bool canDealDamage;
 
-        private bool hasHitPlayer;
+        private bool hasHit;
 
         private const float Lifetime = 0.22f;
 
@@ -278,7 +278,7 @@ namespace TerrariaCards.Projectiles
             // Only the segment swept since last frame is tested, so fast growth cannot skip a
             // collider.
             if (canDealDamage &&
-                !hasHitPlayer)
+                !hasHit)
             {
                 CheckFragmentCollision(
                     previousTip,
@@ -390,7 +390,7 @@ namespace TerrariaCards.Projectiles
                 // Any solid non-player collider blocks the shard for the rest of its life.
                 if (player == null)
                 {
-                    hasHitPlayer = true;
+                    hasHit = true;
 
                     return;
                 }
@@ -422,7 +422,7 @@ namespace TerrariaCards.Projectiles
                     owner,
                     true);
 
-                hasHitPlayer = true;
+                hasHit = true;
 
                 break;
             }
