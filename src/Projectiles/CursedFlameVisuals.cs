@@ -132,11 +132,11 @@ namespace TerrariaCards.Projectiles
             renderer.sharedMaterial = fireMaterial;
             renderer.renderMode = ParticleSystemRenderMode.Billboard;
 
-            SpriteRenderer bulletRenderer = GetComponentInChildren<SpriteRenderer>();
-            if (bulletRenderer != null)
+            SpriteRenderer playerRenderer = GetComponentInChildren<SpriteRenderer>();
+            if (playerRenderer != null)
             {
-                renderer.sortingLayerID = bulletRenderer.sortingLayerID;
-                renderer.sortingOrder = bulletRenderer.sortingOrder + 100;
+                renderer.sortingLayerID = playerRenderer.sortingLayerID;
+                renderer.sortingOrder = playerRenderer.sortingOrder + 100;
             }
             else
             {
