@@ -42,19 +42,19 @@ namespace TerrariaCards.Cards
             // A null spawn list is treated as empty; the gun's array is only replaced when an
             // entry is added.
             var list = gun.objectsToSpawn != null ? new List<ObjectsToSpawn>(gun.objectsToSpawn) : new List<ObjectsToSpawn>();
-            bool added = false;
+            bool alreadyAdded = false;
             foreach (var existing in list)
             {
                 // A second copy of the card finds the template already present and adds nothing,
                 // so the effect never stacks.
                 if (existing != null && existing.AddToProjectile == crystalHitPrefab)
                 {
-                    added = true;
+                    alreadyAdded = true;
                     break;
                 }
             }
 
-            if (!added)
+            if (!alreadyAdded)
             {
                 list.Add(new ObjectsToSpawn { AddToProjectile = crystalHitPrefab });
                 gun.objectsToSpawn = list.ToArray();

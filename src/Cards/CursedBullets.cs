@@ -41,19 +41,19 @@ namespace TerrariaCards.Cards
             // Copy the gun's spawn list, or start empty when it is null, before checking for the
             // template.
             var list = gun.objectsToSpawn != null ? new List<ObjectsToSpawn>(gun.objectsToSpawn) : new List<ObjectsToSpawn>();
-            bool added = false;
+            bool alreadyAdded = false;
             foreach (var existing in list)
             {
                 // Only one cursed-hit entry per gun; further copies leave the spawn array
                 // unchanged.
                 if (existing != null && existing.AddToProjectile == cursedHitPrefab)
                 {
-                    added = true;
+                    alreadyAdded = true;
                     break;
                 }
             }
 
-            if (!added)
+            if (!alreadyAdded)
             {
                 // Appended last, so entries already on the gun keep their order.
                 list.Add(new ObjectsToSpawn { AddToProjectile = cursedHitPrefab });

@@ -56,17 +56,17 @@ namespace TerrariaCards.Cards
             // The template must exist before the duplicate check compares against it.
             EnsureImpactPrefab();
             var list = gun.objectsToSpawn != null ? new List<ObjectsToSpawn>(gun.objectsToSpawn) : new List<ObjectsToSpawn>();
-            bool added = false;
+            bool alreadyAdded = false;
             foreach (var existing in list)
             {
                 if (existing != null && existing.AddToProjectile == impactPrefab)
                 {
-                    added = true;
+                    alreadyAdded = true;
                     break;
                 }
             }
             // The impact entry is added at most once per gun, whatever the number of copies.
-            if (!added)
+            if (!alreadyAdded)
             {
                 list.Add(new ObjectsToSpawn { AddToProjectile = impactPrefab });
                 gun.objectsToSpawn = list.ToArray();
