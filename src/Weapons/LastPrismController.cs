@@ -286,7 +286,7 @@ namespace TerrariaCards.Weapons
             // Start, stop and idle messages are sent reliable so the state change cannot be lost.
             // Steady updates while firing are sent unreliable, because a newer one follows within
             // 0.08 s.
-            ExitGames.Client.Photon.SendOptions sendOptions = forceSend || !isFiring ? ExitGames.Client.Photon.SendOptions.SendReliable : ExitGames.Client.Photon.SendOptions.SendUnreliable;
+            SendOptions sendOptions = forceSend || !isFiring ? SendOptions.SendReliable : SendOptions.SendUnreliable;
             PhotonNetwork.RaiseEvent(PrismStateEventCode, content, options, sendOptions);
         }
 
