@@ -86,10 +86,10 @@ namespace TerrariaCards.Weapons
 
         private readonly GameObject[] impactEffects = new GameObject[6];
         private readonly SpriteRenderer[] impactRenderers = new SpriteRenderer[6];
-        private readonly SpriteRenderer[,] impactSparks = new SpriteRenderer[6, 6];
+        private readonly SpriteRenderer[,] impactSparks = new SpriteRenderer[6, SparksPerImpact];
         private const int SparksPerImpact = 6;
-        private readonly SpriteRenderer[,] bounceGlows = new SpriteRenderer[6, 10];
-        private readonly SpriteRenderer[,,] bounceSparks = new SpriteRenderer[6, 10, 4];
+        private readonly SpriteRenderer[,] bounceGlows = new SpriteRenderer[6, MaxVisualBounces];
+        private readonly SpriteRenderer[,,] bounceSparks = new SpriteRenderer[6, MaxVisualBounces, SparksPerBounce];
         private const int MaxVisualBounces = 10;
         private const int SparksPerBounce = 4;
 
