@@ -487,7 +487,7 @@ namespace TerrariaCards.Weapons
 
             // These must run after coreBeam exists, because the muzzle glow copies its sorting
             // layer. They also run before the impact and bounce objects below, which use
-            // muzzleGlowSprite and muzzleGlow.
+            // muzzleGlowSprite.
             CreateMuzzleGlow();
             CreatePrismParticles();
             CreateChargeEffects();
@@ -502,11 +502,6 @@ namespace TerrariaCards.Weapons
                 impactObj.transform.SetParent(transform);
 
                 SpriteRenderer sr = impactObj.AddComponent<SpriteRenderer>();
-                sr.sprite = muzzleGlowSprite;
-                sr.sortingLayerID = muzzleGlow.sortingLayerID;
-                sr.sortingOrder = muzzleGlow.sortingOrder;
-                sr.color = Color.white;
-
                 sr.sprite = muzzleGlowSprite;
                 sr.sortingLayerID = coreBeam.sortingLayerID;
                 // Impact glows use order 1000 and bounce glows 1001, with sparks one higher. This
