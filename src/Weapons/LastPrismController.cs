@@ -676,8 +676,7 @@ namespace TerrariaCards.Weapons
             // spread / 2.5, so at zero charge the outer beams are at -25 and +25 degrees and the
             // inner ones at -5 and +5. At full charge all six line up.
             float loadSpread = Mathf.Lerp(25f, 0f, smoothCharge);
-            float charge01 = Mathf.Clamp01(chargeTime / MaxChargeTime);
-            float outerWidth = Mathf.Lerp(0.09f, 0.28f, charge01);
+            float outerWidth = Mathf.Lerp(0.09f, 0.28f, rawCharge01);
 
             for (int i = 0; i < beams.Length; i++)
             {
@@ -713,7 +712,7 @@ namespace TerrariaCards.Weapons
                 beam.startColor = outerColor;
                 beam.endColor = outerColor;
 
-                UpdateBounceGlows(i, result.points, charge01);
+                UpdateBounceGlows(i, result.points, rawCharge01);
             }
 
             if (coreBeam != null)
@@ -794,7 +793,6 @@ namespace TerrariaCards.Weapons
 
             if (muzzleGlow != null)
             {
-                float chargePower = Mathf.SmoothStep(0f, 1f, rawCharge01);
                 float surgePower = surgeStrength * 1.4f;
                 float pulse = nowFullyCharged
                     ? 1f + Mathf.Sin(Time.time * 12f) * 0.12f
@@ -803,7 +801,7 @@ namespace TerrariaCards.Weapons
                 muzzleGlow.enabled = true;
                 muzzleGlowObject.transform.position = origin;
 
-                float glowScale = Mathf.Lerp(0.2f, 0.8f, chargePower);
+                float glowScale = Mathf.Lerp(0.2f, 0.8f, smoothCharge);
                 glowScale *= (1f + surgePower) * pulse;
 
                 muzzleGlowObject.transform.localScale = Vector3.one * glowScale;
@@ -815,13 +813,13 @@ namespace TerrariaCards.Weapons
                     1f
                 );
 
-                glowColor.a = Mathf.Lerp(0.35f, 0.95f, chargePower);
+                glowColor.a = Mathf.Lerp(0.35f, 0.95f, smoothCharge);
                 muzzleGlow.color = glowColor;
             }
 
             if (muzzleGlowObject != null)
             {
-                UpdatePrismParticles(muzzleGlowObject.transform.position, charge01, nowFullyCharged, surgeStrength);
+                UpdatePrismParticles(muzzleGlowObject.transform.position, rawCharge01, nowFullyCharged, surgeStrength);
             }
 
             if (muzzleGlowObject != null)
