@@ -663,9 +663,9 @@ namespace TerrariaCards.Weapons
 
             if (prismAudio != null && data != null && data.isPlaying && !data.dead && input != null)
             {
-                bool isFiringLocal = data.view != null && data.view.IsMine ? input.shootIsPressed : networkIsFiring;
+                bool isFiring = data.view != null && data.view.IsMine ? input.shootIsPressed : networkIsFiring;
 
-                if (isFiringLocal)
+                if (isFiring)
                 {
                     if (!prismAudio.isPlaying) prismAudio.Play();
                     UpdateMagicalResonance(smoothCharge);
@@ -1868,7 +1868,7 @@ namespace TerrariaCards.Weapons
             if (ambienceAudio == null || ambienceClip == null)
                 return;
 
-            bool battleOngoing =
+            bool shouldFire =
                 input != null &&
                 data != null &&
                 weaponHandler != null &&
@@ -1880,7 +1880,7 @@ namespace TerrariaCards.Weapons
                 !data.isSilenced &&
                 (data.view != null && data.view.IsMine ? input.shootIsPressed : networkIsFiring);
 
-            if (battleOngoing)
+            if (shouldFire)
                 return;
 
             ambienceFadeVolume = Mathf.MoveTowards(
