@@ -703,7 +703,7 @@ namespace TerrariaCards.Weapons
                 // The coloured beams fade out between 65% and 100% charge and become fully
                 // transparent at full charge. They still stay enabled, so DetectLaserTargets keeps
                 // using their paths.
-                float outerFade = Mathf.InverseLerp(ChargeSurgeStrength, 1f, rawCharge01);
+                float outerFade = Mathf.InverseLerp(0.65f, 1f, rawCharge01);
                 outerFade = Mathf.SmoothStep(0f, 1f, outerFade);
                 float outerOpacity = 1f - outerFade;
 
@@ -718,9 +718,8 @@ namespace TerrariaCards.Weapons
             if (coreBeam != null)
             {
                 // The core fades in from 35% charge to full, which is where it reaches full
-                // opacity. The 35% start comes from the ChargeSurgeDuration value, which also sets
-                // the surge length.
-                float coreFade = Mathf.InverseLerp(ChargeSurgeDuration, 1f, rawCharge01);
+                // opacity.
+                float coreFade = Mathf.InverseLerp(0.35f, 1f, rawCharge01);
                 coreFade = Mathf.SmoothStep(0f, 1f, coreFade);
                 bool coreVisible = coreFade > 0.01f;
                 coreBeam.enabled = coreVisible;
@@ -767,13 +766,13 @@ namespace TerrariaCards.Weapons
                         outerBeam.SetPosition(j, coreBeam.GetPosition(j));
                     }
 
-                    float outerFade = Mathf.InverseLerp(ChargeSurgeDuration, 1f, rawCharge01);
+                    float outerFade = Mathf.InverseLerp(0.35f, 1f, rawCharge01);
                     outerFade = Mathf.SmoothStep(0f, 1f, outerFade);
 
                     float outerWidthAndPower = Mathf.Lerp(0.02f, 0.5f, outerFade);
                     // Outer glow width grows with the surge and wobbles with the full-charge
-                    // pulse. The AmbienceFadeInSpeed value (1.5) is used here as the pulse gain.
-                    outerWidthAndPower *= 1f + (surgeStrength * 0.975f) + (fullyChargedPulse * AmbienceFadeInSpeed);
+                    // pulse.
+                    outerWidthAndPower *= 1f + (surgeStrength * 0.975f) + (fullyChargedPulse * 1.5f);
 
                     outerBeam.startWidth = outerWidthAndPower;
                     outerBeam.endWidth = outerWidthAndPower;
@@ -863,7 +862,7 @@ namespace TerrariaCards.Weapons
             surgeAudio.loop = false;
             surgeAudio.spatialBlend = 0f;
 
-            surgeAudio.volume = ChargeFlashDuration;
+            surgeAudio.volume = 0.4f;
 
             int sampleRate = 44100;
 
