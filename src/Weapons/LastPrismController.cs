@@ -1358,23 +1358,22 @@ namespace TerrariaCards.Weapons
                 if (enemyHealth == null)
                     continue;
 
-                float chargeTimeNow = chargeTime;
                 // Damage goes from 1x at no charge to 2.5x at full. With gun damage 50, a full
                 // charge deals 125 per tick.
-                float chargeMultiplier = Mathf.Lerp(1.0f, 2.5f, Mathf.Clamp01(chargeTimeNow / MaxChargeTime));
+                float chargeMultiplier = Mathf.Lerp(1.0f, 2.5f, Mathf.Clamp01(chargeTime / MaxChargeTime));
                 float baseDamage = weaponHandler.gun.damage;
 
                 float laserDamage = baseDamage * chargeMultiplier;
 
-                Vector2 direction2 = enemy.transform.position - owner.transform.position;
-                if (direction2.sqrMagnitude < 0.001f)
+                Vector2 hitDirection = enemy.transform.position - owner.transform.position;
+                if (hitDirection.sqrMagnitude < 0.001f)
                 {
-                    direction2 = Vector2.right;
+                    hitDirection = Vector2.right;
                 }
 
                 // The damage vector points from the shooter to the target. Its length is the
                 // damage amount.
-                Vector2 damageForce = direction2.normalized * laserDamage;
+                Vector2 damageForce = hitDirection.normalized * laserDamage;
                 enemyHealth.CallTakeDamage(
                     damageForce,
                     enemy.transform.position,
@@ -1387,13 +1386,13 @@ namespace TerrariaCards.Weapons
                 // which is before Update resets it.
                 if (knockbackTimer >= KnockbackInterval)
                 {
-                    float lastPrismKnockPercent = weaponHandler.gun.knockback;
+                    float knockback = weaponHandler.gun.knockback;
 
-                    if (lastPrismKnockPercent > 0f)
+                    if (knockback > 0f)
                     {
                         // Knockback force is gun.knockback * 20. A knockback of 0.5 gives an
                         // impulse of 10.
-                        Vector2 knockForce = direction2.normalized * (lastPrismKnockPercent * 20f);
+                        Vector2 knockForce = hitDirection.normalized * (knockback * 20f);
                         enemyHealth.CallTakeForce(
                             knockForce,
                             ForceMode2D.Impulse,
@@ -1429,7 +1428,7 @@ namespace TerrariaCards.Weapons
                             {
                                 float poisonDamage = laserDamage * 5f;
                                 dot.TakeDamageOverTime(
-                                    direction2.normalized * poisonDamage,
+                                    hitDirection.normalized * poisonDamage,
                                     enemy.transform.position,
                                     foundPoison.time,
                                     foundPoison.interval,
@@ -1445,52 +1444,51 @@ namespace TerrariaCards.Weapons
                         }
                     }
                 }
+
+                // Original effect slow.
+                float slowPercent = weaponHandler.gun.slow;
+                if (slowPercent > 0f
+                    && slowTimer >= SlowInterval
+                    && enemy.data != null
+                    && enemy.data.view != null
+                    && enemy.data.block != null
+                    && !enemy.data.block.IsBlocking())
                 {
-                    // Original effect slow.
-                    float slowPercent = weaponHandler.gun.slow;
-                    if (slowPercent > 0f
-                        && slowTimer >= SlowInterval
-                        && enemy.data != null
-                        && enemy.data.view != null
-                        && enemy.data.block != null
-                        && !enemy.data.block.IsBlocking())
-                    {
-                        // The slow is sent to all clients through the target's view, at most once
-                        // per 0.1 s, and never to a player who is blocking.
-                        enemy.data.view.RPC("RPCA_AddSlow", RpcTarget.All, new object[] { slowPercent, false });
-                    }
+                    // The slow is sent to all clients through the target's view, at most once
+                    // per 0.1 s, and never to a player who is blocking.
+                    enemy.data.view.RPC("RPCA_AddSlow", RpcTarget.All, new object[] { slowPercent, false });
+                }
 
-                    // Original effect stun.
-                    if (PhotonNetwork.OfflineMode && weaponHandler.gun.objectsToSpawn != null)
+                // Original effect stun.
+                if (PhotonNetwork.OfflineMode && weaponHandler.gun.objectsToSpawn != null)
+                {
+                    foreach (ObjectsToSpawn spawnData in weaponHandler.gun.objectsToSpawn)
                     {
-                        foreach (ObjectsToSpawn spawnData in weaponHandler.gun.objectsToSpawn)
+                        if (spawnData == null || spawnData.effect == null)
+                            continue;
+
+                        StunPlayer stunPlayer = spawnData.effect.GetComponentInChildren<StunPlayer>(true);
+                        if (stunPlayer == null)
+                            continue;
+
+                        if (stunCooldowns.TryGetValue(enemy, out float nextAllowedTime) &&
+                            Time.time < nextAllowedTime)
                         {
-                            if (spawnData == null || spawnData.effect == null)
-                                continue;
-
-                            StunPlayer stunPlayer = spawnData.effect.GetComponentInChildren<StunPlayer>(true);
-                            if (stunPlayer == null)
-                                continue;
-
-                            if (stunCooldowns.TryGetValue(enemy, out float nextAllowedTime) &&
-                                Time.time < nextAllowedTime)
-                            {
-                                break;
-                            }
-
-                            if (enemy.data == null || enemy.data.stunHandler == null)
-                                break;
-
-                            // Stun is limited to 0.3 s per application and gated to once every 0.5
-                            // s per target. The beam's frequent ticks cannot chain stuns.
-                            float stunTime = Mathf.Clamp(stunPlayer.time, 0f, 0.3f);
-                            if (stunTime <= 0f)
-                                break;
-
-                            enemy.data.stunHandler.AddStun(stunTime);
-                            stunCooldowns[enemy] = Time.time + StunCooldown;
                             break;
                         }
+
+                        if (enemy.data == null || enemy.data.stunHandler == null)
+                            break;
+
+                        // Stun is limited to 0.3 s per application and gated to once every 0.5
+                        // s per target. The beam's frequent ticks cannot chain stuns.
+                        float stunTime = Mathf.Clamp(stunPlayer.time, 0f, 0.3f);
+                        if (stunTime <= 0f)
+                            break;
+
+                        enemy.data.stunHandler.AddStun(stunTime);
+                        stunCooldowns[enemy] = Time.time + StunCooldown;
+                        break;
                     }
                 }
             }
